@@ -14,6 +14,7 @@ namespace YouTubeServer
 {
   public class Program
   {
+    private const string SessionPath = "/resumable/sessions/";
     private static string m_UploadFolder;
     private static string m_CategoriesFile;
     private static int m_FailEvery = 0;
@@ -122,10 +123,10 @@ namespace YouTubeServer
           string slug;
           headers.TryGetValue("Slug", out slug);
           m_Sessions[id] = new Session { Name = id + "-" + Path.GetFileName(slug ?? "video"), Entry = body };
-          extraHeaders = "Location: http://" + uri.Authority + "/resumable/sessions/" + id + "\r\n";
+          extraHeaders = "Location: http://" + uri.Authority + SessionPath + id + "\r\n";
           return "200 OK";
         }
-        if (method == "PUT" && path.StartsWith("/resumable/sessions/") && m_Sessions.TryGetValue(path.Substring(20), out session))
+        if (method == "PUT" && path.StartsWith(SessionPath) && m_Sessions.TryGetValue(path.Substring(SessionPath.Length), out session))
         {
           m_ChunkCount++;
           if (m_FailEvery > 0 && m_ChunkCount % m_FailEvery == 0)
@@ -150,7 +151,7 @@ namespace YouTubeServer
           string file = Path.Combine(m_UploadFolder, session.Name);
           File.WriteAllBytes(file, session.Data.ToArray());
           File.WriteAllBytes(file + ".xml", session.Entry);
-          m_Sessions.Remove(path.Substring(20));
+          m_Sessions.Remove(path.Substring(SessionPath.Length));
           return "201 Created";
         }
       }
