@@ -203,9 +203,7 @@ namespace YouTuBeCom
         FileInfo file = new FileInfo(m_FileInfoStruct[Index].strFileName);
 
         // The size is kept in KiB and truncated, so a file under 1024 bytes reports 0.
-        // Convert.ToUInt32 throws OverflowException for files of 4 GiB or more, which ends up as
-        // code 1000.
-        m_FileInfoStruct[Index].FileSize = Convert.ToUInt32(file.Length) / 1024;
+        m_FileInfoStruct[Index].FileSize = Convert.ToUInt32(file.Length / 1024);
         pFileInfo.FileSize = m_FileInfoStruct[Index].FileSize;
 
         // m_UploadFileSet counts calls, not distinct indexes. Setting the same index twice still
@@ -378,6 +376,8 @@ namespace YouTuBeCom
     {
       uint retCode = 1;
 
+      m_InfoGet = 0;
+
       if (m_DeveloperKey == "")
       {
         m_AppErrorCode = 1004;
@@ -447,8 +447,6 @@ namespace YouTuBeCom
           m_strError = "Info Struct Have No All Get";
           return retCode;
         }
-        // The read counter is reset only on a successful End, so an incomplete pass leaves the
-        // count in place for the next one.
         m_InfoGet = 0;
         retCode = 0;
       }
@@ -599,7 +597,7 @@ namespace YouTuBeCom
       WebProxy myProxy = new WebProxy();
 
       HttpWebRequest wReq;
-      HttpWebResponse wResq;
+      HttpWebResponse wResq = null;
 
       Hashtable hashCC = new Hashtable();
 
@@ -659,7 +657,6 @@ namespace YouTuBeCom
         xmlCat.XmlResolver = null;
 
         xmlCat.Load(catRead);
-        wResq.Close();
 
         ArrayList alCatTerm = new ArrayList();
         ArrayList alCatLabel = new ArrayList();
@@ -768,6 +765,13 @@ namespace YouTuBeCom
         m_AppErrorCode = 1000;
         m_strError = e.Message.ToString();
       }
+      finally
+      {
+        if (wResq != null)
+        {
+          wResq.Close();
+        }
+      }
 
       return retCode;
     }
@@ -806,9 +810,7 @@ namespace YouTuBeCom
             }
             else
             {
-              int port = 0;
-              // A port that does not parse quietly becomes 0 and is not reported as an error.
-              int.TryParse(pAccInfo.ProxyPort, out port);
+              int port = int.Parse(pAccInfo.ProxyPort);
               myProxy = new WebProxy(pAccInfo.ProxyAddress, port);
             }
             myProxy.BypassProxyOnLocal = true;
@@ -906,7 +908,7 @@ namespace YouTuBeCom
       lock (m_CancelLockObject)
       {
         // An empty key means no upload has started, so cancel does nothing and still returns 0.
-        // m_CancelFlag also stops the upload loop before it starts any further file.
+        // m_CancelFlag also stops the upload loop before it starts any further file or retry.
         if (m_CancelKey != "")
         {
           m_CancelFlag = true;
@@ -935,7 +937,7 @@ namespace YouTuBeCom
         return retCode;
       }
 
-      if (m_FileInfoStruct.Length == 0)
+      if ((m_FileInfoStruct == null) || (m_FileInfoStruct.Length == 0))
       {
         m_AppErrorCode = 1021;
         m_strError = "Upload File Struct have no set";
@@ -1083,16 +1085,26 @@ namespace YouTuBeCom
                     {
                       doneFlag = true;
                       retryNum--;
-                      // Resuming needs both a session Uri and a nonzero position from an earlier
-                      // progress event. Without them the whole file is inserted again from the
-                      // start as a new upload.
-                      if ((m_NotifyPosition > 0) && (m_NotifyUri != null))
+                      // As at a file's start, a cancel either lands before the retry and ends the
+                      // file as cancelled, or comes after m_CancelKey names the retry and aborts it.
+                      lock (m_CancelLockObject)
                       {
-                        fileStream = RetryAsyncVideo(ref pAccInfo, fileNo);
-                      }
-                      else
-                      {
-                        fileStream = InsertAsyncVideo(ref pAccInfo, ref pUploadInfo, InfoCount, fileNo);
+                        if (m_CancelFlag)
+                        {
+                          doneFlag = false;
+                          processFlag = 2;
+                        }
+                        // Resuming needs both a session Uri and a nonzero position from an earlier
+                        // progress event. Without them the whole file is inserted again from the
+                        // start as a new upload.
+                        else if ((m_NotifyPosition > 0) && (m_NotifyUri != null))
+                        {
+                          fileStream = RetryAsyncVideo(ref pAccInfo, fileNo);
+                        }
+                        else
+                        {
+                          fileStream = InsertAsyncVideo(ref pAccInfo, ref pUploadInfo, InfoCount, fileNo);
+                        }
                       }
                     }
                   }
