@@ -152,7 +152,7 @@ namespace YouTuBeCom
           m_strError = "Upload File Struct have no creat";
           return retCode;
         }
-        if ((uint)m_UploadFileSet != m_UploadFileCount)
+        if (m_UploadFileSet != m_UploadFileCount)
         {
           m_AppErrorCode = 1027;
           m_strError = "Upload File Struct Have No All Set";
@@ -594,8 +594,6 @@ namespace YouTuBeCom
         return retCode;
       }
 
-      WebProxy myProxy = new WebProxy();
-
       HttpWebRequest wReq;
       HttpWebResponse wResq = null;
 
@@ -646,7 +644,7 @@ namespace YouTuBeCom
         wResq = (HttpWebResponse)wReq.GetResponse();
         Stream respStream = wResq.GetResponseStream();
 
-        m_HttpStateCode = (uint)(int)wResq.StatusCode;
+        m_HttpStateCode = (uint)wResq.StatusCode;
         Console.WriteLine(wResq.StatusCode);
         Console.WriteLine(wResq.Server);
         StreamReader catRead = new StreamReader(respStream, Encoding.UTF8);
@@ -789,8 +787,7 @@ namespace YouTuBeCom
         switch (pAccInfo.ProxyEnable)
         {
           case 0:
-            WebProxy noProxy = null;
-            WebRequest.DefaultWebProxy = noProxy;
+            WebRequest.DefaultWebProxy = null;
             break;
           case 1:
             WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
@@ -1204,7 +1201,7 @@ namespace YouTuBeCom
       vidEntry.Keywords = pUploadInfo.Tag.Replace(' ', ',');
 
       vidEntry.Tags.Add(new Google.GData.Extensions.MediaRss.MediaCategory(pUploadInfo.CategoryId));
-      vidEntry.Private = (pUploadInfo.OpenFlag == 0) ? false : true; // YouTube 預設為 公開，私人(只有分享的人才可看到)要另外指定
+      vidEntry.Private = pUploadInfo.OpenFlag != 0; // YouTube 預設為 公開，私人(只有分享的人才可看到)要另外指定
 
       vidEntry.MediaSource = new MediaFileSource(m_FileInfoStruct[InfoNo].strFileName, MediaFileSource.GetContentTypeForFileName(m_FileInfoStruct[InfoNo].strFileName));
       AtomLink linkAuto = new AtomLink("http://uploads.gdata.youtube.com/resumable/feeds/api/users/" + pAccInfo.LoginName + "/uploads");
