@@ -595,7 +595,7 @@ namespace YouTuBeCom
       }
 
       HttpWebRequest wReq;
-      HttpWebResponse wResq = null;
+      HttpWebResponse wResp = null;
 
       Hashtable hashCC = new Hashtable();
 
@@ -641,12 +641,12 @@ namespace YouTuBeCom
 
         wReq.Method = "GET";
 
-        wResq = (HttpWebResponse)wReq.GetResponse();
-        Stream respStream = wResq.GetResponseStream();
+        wResp = (HttpWebResponse)wReq.GetResponse();
+        Stream respStream = wResp.GetResponseStream();
 
-        m_HttpStateCode = (uint)wResq.StatusCode;
-        Console.WriteLine(wResq.StatusCode);
-        Console.WriteLine(wResq.Server);
+        m_HttpStateCode = (uint)wResp.StatusCode;
+        Console.WriteLine(wResp.StatusCode);
+        Console.WriteLine(wResp.Server);
         StreamReader catRead = new StreamReader(respStream, Encoding.UTF8);
 
         XmlDocument xmlCat = new XmlDocument();
@@ -765,9 +765,9 @@ namespace YouTuBeCom
       }
       finally
       {
-        if (wResq != null)
+        if (wResp != null)
         {
-          wResq.Close();
+          wResp.Close();
         }
       }
 
