@@ -1193,10 +1193,10 @@ namespace YouTuBeCom
       }
       else
       {
-        vidEntry.Title = pUploadInfo.Title;  // YouTube 的 Title 不能超過 60 Bytes It is 60 bytes.
+        vidEntry.Title = pUploadInfo.Title;  // YouTube 的 Title 不能超過 60 Bytes
       }
 
-      vidEntry.Description = pUploadInfo.Caption; // YouTube 的 Content 不能超過 2000 Bytes It is 2000 bytes.
+      vidEntry.Description = pUploadInfo.Caption; // YouTube 的 Content 不能超過 2000 Bytes
       // Spaces in the tag text become commas, so each word becomes its own keyword.
       vidEntry.Keywords = pUploadInfo.Tag.Replace(' ', ',');
 
